@@ -18,9 +18,16 @@ namespace Torritix.TechHub.Plugins.Tests
     /// </summary>
     internal static class Host
     {
-        public static List<CollectionDatatypeItem<T>> Collect<T>(string machine, string itemId = null)
+        /// <summary>
+        /// Sets a variable where native code reads it; Environment.SetEnvironmentVariable doesn't reach getenv on Linux.
+        /// </summary>
+        [DllImport("libc", EntryPoint = "setenv")]
+        public static extern int SetNativeEnvironmentVariable(string name, string value, int overwrite);
+
+        public static List<CollectionDatatypeItem<T>> Collect<T>(string machine, string itemId = null, string wlanInterfaces = "")
         {
             Environment.SetEnvironmentVariable("TECHHUB_MACHINE", Path.Combine(AppContext.BaseDirectory, "machines", machine));
+            SetNativeEnvironmentVariable("WLANAPI_INTERFACES", wlanInterfaces, 1);
             return new NetworkCollector(new Agent()).Collect<T>(itemId is null ? ItemId.All : new ItemId(itemId), CancellationToken.None);
         }
 
