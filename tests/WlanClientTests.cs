@@ -17,6 +17,9 @@ namespace Torritix.TechHub.Plugins.Tests
 
             Assert.Equal(["Intel(R) Wi-Fi 6 AX201", "USB WLAN"], interfaces.Select(wlan => wlan.InterfaceInfo.InterfaceDescription));
             Assert.Equal([Dot11RadioState.On, Dot11RadioState.Off], interfaces.Select(wlan => wlan.RadioState.PhyRadioState[0].Dot11SoftwareRadioState));
+
+            Host.SetNativeEnvironmentVariable("WLANAPI_INTERFACES", "", 1);
+            Assert.Null(interfaces[1].RadioState.PhyRadioState);
         }
     }
 }

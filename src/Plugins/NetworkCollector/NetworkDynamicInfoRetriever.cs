@@ -93,7 +93,7 @@ namespace Torritix.TechHub.Plugins
             }
             foreach (var objMO in managementObjects)
             {
-                if (deviceName.Contains(objMO.GetValueOrDefault("Description", (string)null), StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(deviceName, objMO.GetValueOrDefault("Description", (string)null), StringComparison.OrdinalIgnoreCase))
                 {
                     dynamicinfo.DHCPEnabled = objMO.GetValueOrDefault("DHCPEnabled", false);
 
@@ -128,6 +128,7 @@ namespace Torritix.TechHub.Plugins
                 {
                     dynamicinfo.DHCPLeasedTimeInSeconds = ip.DhcpLeaseLifetime;
                     dynamicinfo.DHCPLeaseObtained = true;
+                    break;
                 }
                 else
                 {
@@ -224,7 +225,7 @@ namespace Torritix.TechHub.Plugins
             {
                 if (device.First().AdapterName.StartsWith("Cellular", StringComparison.OrdinalIgnoreCase))
                 {
-                    distinctNetworkInfos.Add(device.OrderBy(cellular => cellular.AdapterName).First(cellular => !string.IsNullOrWhiteSpace(cellular.MacAddress))); // only need 1 device for cellular device
+                    distinctNetworkInfos.AddRange(device.OrderBy(cellular => cellular.AdapterName).Where(cellular => !string.IsNullOrWhiteSpace(cellular.MacAddress)).Take(1)); // only need 1 device for cellular device
                 }
                 else if (device.Count() > 1)
                 {
@@ -266,7 +267,7 @@ namespace Torritix.TechHub.Plugins
                     bool found = false;
                     foreach (var adapter in NetworkInterface.GetAllNetworkInterfaces())
                     {
-                        if (Adapter_Name.Contains(adapter.Name.ToString(), StringComparison.OrdinalIgnoreCase))
+                        if (string.Equals(Adapter_Name, adapter.Name.ToString(), StringComparison.OrdinalIgnoreCase))
                         {
                             found = true;
                             // Fill in network data that is default to NetworkInterface API
@@ -291,7 +292,7 @@ namespace Torritix.TechHub.Plugins
 
                     using WlanClient client = new WlanClient(_log);
                     {
-                        WlanClient.WlanInterface clientInterface = client.Interfaces.Where(x => deviceName.Contains(x.InterfaceInfo.InterfaceDescription,
+                        WlanClient.WlanInterface clientInterface = client.Interfaces.Where(x => string.Equals(deviceName, x.InterfaceInfo.InterfaceDescription,
                                                                                            StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
                         if (clientInterface != null)
                         {

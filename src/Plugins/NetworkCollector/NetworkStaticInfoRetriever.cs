@@ -96,9 +96,9 @@ namespace Torritix.TechHub.Plugins
             {
                 if (group.First().Data.AdapterName.StartsWith("Cellular", StringComparison.OrdinalIgnoreCase))
                 {
-                    result.Add(group
+                    result.AddRange(group
                                .OrderBy(cellular => cellular.Data.AdapterName)
-                               .First(cellular => !string.IsNullOrWhiteSpace(cellular.Data.MACAddress)));
+                               .Where(cellular => !string.IsNullOrWhiteSpace(cellular.Data.MACAddress)).Take(1));
                 }
                 else
                 {

@@ -53,8 +53,13 @@ namespace Torritix.TechHub.Plugins
                     IntPtr dataSize = IntPtr.Zero;
                     uint opCodeValueType = 0;
 
-                    WlanQueryInterface(_wlanclient._clientHandle, ref InterfaceInfo.InterfaceGuid, WlanIntfOpcode.RadioState,
+                    var result = WlanQueryInterface(_wlanclient._clientHandle, ref InterfaceInfo.InterfaceGuid, WlanIntfOpcode.RadioState,
                                        IntPtr.Zero, out opCodeValueType, ref ptrToRadioState, dataSize);
+                    if (result != 0)
+                    {
+                        _wlanclient._log.Error("Failure during the collection of Network information.").Debug($"Failed to query the radio state, error = {result}");
+                        return default;
+                    }
 
                     var radioState = (WlanRadioState)Marshal.PtrToStructure(ptrToRadioState, typeof(WlanRadioState));
                     WlanFreeMemory(ptrToRadioState); // Never forget to cleanup
