@@ -41,9 +41,9 @@ namespace Torritix.TechHub.Plugins
         /// <inheritdoc />
         public List<NetworkStaticDataEx> GetAllNetworkStaticInfo()
         {
-            using var mobjCpuNetSearcher = new SmarterWmiHelper(@"root\StandardCimv2", "MSFT_NetAdapter").Get();
+            using var adapterObjects = new SmarterWmiHelper(@"root\StandardCimv2", "MSFT_NetAdapter").Get();
 
-            if (mobjCpuNetSearcher == null || mobjCpuNetSearcher.Count() == 0)
+            if (adapterObjects == null || adapterObjects.Count() == 0)
             {
                 return null;
             }
@@ -57,9 +57,9 @@ namespace Torritix.TechHub.Plugins
             }
 
 
-            var netAdapterList = new List<NetworkStaticDataEx>(mobjCpuNetSearcher.Count());
+            var netAdapterList = new List<NetworkStaticDataEx>(adapterObjects.Count());
 
-            foreach (var adapterObj in mobjCpuNetSearcher)
+            foreach (var adapterObj in adapterObjects)
             {
                 string adapterInstanceId = adapterObj.GetValueOrDefault("PnPDeviceID", (string) null);
 
@@ -116,7 +116,7 @@ namespace Torritix.TechHub.Plugins
             {
                 bool isVirtual = adapterObj.GetValueOrDefault("Virtual", false);
 
-                uint interfaceIndex = adapterObj.GetValueOrDefault("InterfaceType", (uint)0);
+                uint interfaceType = adapterObj.GetValueOrDefault("InterfaceType", (uint)0);
 
                 var adapterInstanceId = adapterObj.GetValueOrDefault("PnPDeviceID", (string) null);
 
@@ -160,7 +160,7 @@ namespace Torritix.TechHub.Plugins
                     MaxReceiveSpeedInBitsPerSecond = adapterObj.GetValueOrDefault("ReceiveLinkSpeed", 0L),
                     MaxTransmitSpeedInBitsPerSecond = adapterObj.GetValueOrDefault("TransmitLinkSpeed", 0L),
                     PhysicalMedium = isVirtual ? PhysicalMedium.Virtual :
-                    interfaceIndex switch
+                    interfaceType switch
                     {
                         //Ethernet - 6
                         6      => PhysicalMedium.Ethernet,

@@ -50,11 +50,11 @@ namespace Torritix.TechHub.Plugins
                 get
                 {
                     IntPtr ptrToRadioState = IntPtr.Zero;
-                    IntPtr dataSize = IntPtr.Zero;
-                    uint opCodeValueType = 0;
+                    IntPtr opCodeValueType = IntPtr.Zero;
+                    uint dataSize = 0;
 
                     var result = WlanQueryInterface(_wlanclient._clientHandle, ref InterfaceInfo.InterfaceGuid, WlanIntfOpcode.RadioState,
-                                       IntPtr.Zero, out opCodeValueType, ref ptrToRadioState, dataSize);
+                                       IntPtr.Zero, out dataSize, ref ptrToRadioState, opCodeValueType);
                     if (result != 0)
                     {
                         _wlanclient._log.Error("Failure during the collection of Network information.").Debug($"Failed to query the radio state, error = {result}");

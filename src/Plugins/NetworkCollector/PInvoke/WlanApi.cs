@@ -86,7 +86,7 @@ namespace Torritix.TechHub.Plugins.PInvoke
 
         [DllImport(WlanApiDll)]
         public static extern uint WlanQueryInterface(IntPtr clientHandle, ref Guid interfaceGuid, WlanIntfOpcode opCode, IntPtr reserved,
-                                                     out uint dataSize, ref IntPtr data, IntPtr opcodeValueType);
+                                                     out uint dataSize, ref IntPtr data, IntPtr opCodeValueType);
 
         [DllImport(WlanApiDll)]
         public static extern void WlanFreeMemory(IntPtr memory);
