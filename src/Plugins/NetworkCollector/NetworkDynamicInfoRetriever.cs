@@ -100,12 +100,10 @@ namespace Torritix.TechHub.Plugins
                     dynamicinfo.IPEnabled = objMO.GetValueOrDefault("IPEnabled", false);
 
                     var leaseExpires = objMO.GetValueOrDefault("DHCPLeaseExpires", (string)null);
-                    var expirationTime = string.IsNullOrEmpty(leaseExpires) ? null : Google.Protobuf.WellKnownTypes.Timestamp.FromDateTime(leaseExpires.ConvertToUtcDateTime());
-                    dynamicinfo.DHCPLeaseExpiryDataTime = expirationTime;
+                    dynamicinfo.DHCPLeaseExpiryDataTime = string.IsNullOrEmpty(leaseExpires) ? null : Google.Protobuf.WellKnownTypes.Timestamp.FromDateTime(leaseExpires.ConvertToUtcDateTime());
 
                     var LeaseObtainedDateTime = objMO.GetValueOrDefault("DHCPLeaseObtained", (string)null);
-                    var LeaseObtainedTime = string.IsNullOrEmpty(LeaseObtainedDateTime) ? null : Google.Protobuf.WellKnownTypes.Timestamp.FromDateTime(LeaseObtainedDateTime.ConvertToUtcDateTime());
-                    dynamicinfo.DHCPLeaseObtainedDateTime = LeaseObtainedTime;
+                    dynamicinfo.DHCPLeaseObtainedDateTime = string.IsNullOrEmpty(LeaseObtainedDateTime) ? null : Google.Protobuf.WellKnownTypes.Timestamp.FromDateTime(LeaseObtainedDateTime.ConvertToUtcDateTime());
 
                     dynamicinfo.DHCPServer = objMO.GetValueOrDefault("DHCPServer", (string)null);
                     dynamicinfo.HasDHCPServer = !string.IsNullOrEmpty(dynamicinfo.DHCPServer);
@@ -267,7 +265,7 @@ namespace Torritix.TechHub.Plugins
                     bool found = false;
                     foreach (var adapter in NetworkInterface.GetAllNetworkInterfaces())
                     {
-                        if (string.Equals(Adapter_Name, adapter.Name.ToString(), StringComparison.OrdinalIgnoreCase))
+                        if (string.Equals(Adapter_Name, adapter.Name, StringComparison.OrdinalIgnoreCase))
                         {
                             found = true;
                             // Fill in network data that is default to NetworkInterface API
@@ -277,7 +275,7 @@ namespace Torritix.TechHub.Plugins
                             ParseInterface(dynamic, adapter);
 
                             // DHCP data
-                            ParseDHCPData(dynamic, adapter, adapter.Description.ToString());
+                            ParseDHCPData(dynamic, adapter, adapter.Description);
 
                             break;
                         }

@@ -103,8 +103,7 @@ namespace Torritix.TechHub.Plugins
                     for (int i = 0; i < list.NumberOfItems; i++)
                     {
                         var interfaceInfo = (WlanInterfaceInfo)Marshal.PtrToStructure(new IntPtr(ptrToInterface), typeof(WlanInterfaceInfo));
-                        var info = new WlanInterface(this, interfaceInfo);
-                        interfaceInfos[i] = info;
+                        interfaceInfos[i] = new WlanInterface(this, interfaceInfo);
                         ptrToInterface += Marshal.SizeOf(interfaceInfo);
                     }
 
